@@ -43,7 +43,6 @@ namespace Tests
         {
             string[] got = null;
             cmds[0].inq_cb = delegate(string[] sender) { got = sender; return null; };
-            panel = new AT_Cmd(cmds, null, sim.TxString, sim.RxLine, "base");
             Table.Box(panel, 0).select.Checked = true;
             Table.Box(panel, 1).select.Checked = true;
 
