@@ -323,9 +323,9 @@ namespace A600_4G_01_debugger
             txString = ts_cb;
             rxLine = rl_cb;
 
-            // The timer is kept only by its Tick subscription and runs for as long as the control
-            // lives.
-            System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer();
+            // The timer belongs to components, so Dispose stops it.
+            components = new System.ComponentModel.Container();
+            System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer(components);
             tmr.Interval = 100;
             tmr.Tick += new EventHandler(shift_changed_tmr_cb);
             tmr.Start();

@@ -108,6 +108,16 @@ namespace Tests
             Assert.False(panel.getCmdBoxShowState("NOPE"));
             Assert.True(panel.getBoxNowShowState("NOPE"));
             Assert.True(panel.getBoxDefShowState("NOPE"));
+
+            // Once the panel is disposed its timer no longer lays the boxes out.
+            panel.Dispose();
+            panel.cmdBoxUnShow("APN");
+            for (int n = 0; n < 30; n++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(apn.Visible);
         }
 
         [Fact]
