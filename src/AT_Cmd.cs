@@ -145,7 +145,7 @@ namespace A600_4G_01_debugger
         /// control so it ends 2 px below the last visible box. Example: three boxes 40 px high
         /// starting at top 5 sit at Y 5, 47 and 89, giving a height of 131.
         /// </summary>
-        void label1_sizeChanged(object sender, EventArgs e)
+        void AT_Cmd_sizeChanged(object sender, EventArgs e)
         {
             int top = 5;
             int lastn = -1;
@@ -206,7 +206,7 @@ namespace A600_4G_01_debugger
         }
         /// <summary>
         /// Builds the boxes for this class in the same order and with the same 2 px spacing as
-        /// label1_sizeChanged, and fills them with defaultPara.
+        /// AT_Cmd_sizeChanged, and fills them with defaultPara.
         /// </summary>
         void defaultInit()
         {
@@ -247,7 +247,7 @@ namespace A600_4G_01_debugger
             }
 
             //重绘操作
-            this.SizeChanged += new EventHandler(label1_sizeChanged);
+            this.SizeChanged += new EventHandler(AT_Cmd_sizeChanged);
         }
         /// <summary>
         /// Polled every 100 ms on the UI thread. It picks up changes made from outside (shift,
@@ -258,7 +258,7 @@ namespace A600_4G_01_debugger
             if (shift != t_shift)
             {
                 t_shift = shift;
-                label1_sizeChanged(sender, e);
+                AT_Cmd_sizeChanged(sender, e);
             }
             for (int i = 0; i < At_Cmds.Length; i++)
             {
@@ -272,7 +272,7 @@ namespace A600_4G_01_debugger
                 if (tf_show[i] != f_show[i])
                 {
                     tf_show[i] = f_show[i];
-                    label1_sizeChanged(sender, e);
+                    AT_Cmd_sizeChanged(sender, e);
                 }
             }
 
