@@ -335,7 +335,6 @@ namespace A600_4G_01_debugger
         /// </summary>
         public bool getBoxDefShowState(string name)
         {
-            bool ret = true;
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if (name == At_Cmds[i].Name)
@@ -343,15 +342,13 @@ namespace A600_4G_01_debugger
                     return At_Cmds[i].show_f;
                 }
             }
-            return ret;
+            return true;
         }
         /// <summary>
         /// An unknown name gives true. getCmdBoxShowState below gives false for the same case.
         /// </summary>
         public bool getBoxNowShowState(string name)
         {
-            bool ret = true;
-
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if (name == At_Cmds[i].Name)
@@ -360,7 +357,7 @@ namespace A600_4G_01_debugger
                 }
             }
 
-            return ret;
+            return true;
         }
         public string[] getClassCmdNames()
         {
@@ -382,7 +379,6 @@ namespace A600_4G_01_debugger
         /// </summary>
         public bool isCmdInThis(string cmd)
         {
-            bool ret = false;
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if (cmd == At_Cmds[i].Name)
@@ -390,7 +386,7 @@ namespace A600_4G_01_debugger
                     return true;
                 }
             }
-            return ret;
+            return false;
         }
         public string[] getClassCmdIntroductions()
         {
@@ -413,8 +409,6 @@ namespace A600_4G_01_debugger
         /// </summary>
         public at_cmd_info cmdSearch(string cmd)
         {
-            at_cmd_info ret = new at_cmd_info();
-
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if (At_Cmds[i].Name == cmd)
@@ -422,7 +416,7 @@ namespace A600_4G_01_debugger
                     return At_Cmds[i];
                 }
             }
-            return ret;
+            return new at_cmd_info();
         }
 
         public bool getCmdBoxShowState(string cmd)
@@ -625,8 +619,6 @@ namespace A600_4G_01_debugger
             int stateTimeout = 0;
             string err = "";
             int cnt = 0, tcnt = 0;
-            cnt = 0;
-            tcnt = 0;
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if ((At_Cmds[i].class_f.IndexOf(class_f) < 0))
@@ -651,8 +643,7 @@ namespace A600_4G_01_debugger
             stateform.title.Text = "Progress of Parameter Querying";
             stateform.progress.Value = 0;
 
-            Thread th;
-            th = new Thread(delegate()
+            Thread th = new Thread(delegate()
             {
                 //加载参数
                 do
@@ -677,8 +668,7 @@ namespace A600_4G_01_debugger
                     }
                     update.UpdateText(stateform.stateText, "Querying " + At_Cmds[i].Name + " ...");
 
-                    string[] paras;
-                    paras = para_Inq(At_Cmds[i], atpwd);
+                    string[] paras = para_Inq(At_Cmds[i], atpwd);
                     if (paras == null)
                     {
                         err += "Query " + At_Cmds[i].Introduction + " failed;\r\n";
@@ -777,8 +767,7 @@ namespace A600_4G_01_debugger
                 }
                 update.UpdateText(stateform.stateText, "Querying " + At_Cmds[i].Name + " ...");
 
-                string[] paras;
-                paras = para_Inq(At_Cmds[i], atpwd);
+                string[] paras = para_Inq(At_Cmds[i], atpwd);
                 if (paras == null)
                 {
                     update.UpdateText(stateform.stateText, "Query " + At_Cmds[i].Name + " failed！");
@@ -869,8 +858,6 @@ namespace A600_4G_01_debugger
 
             string err = "";
             int cnt = 0, tcnt = 0;
-            cnt = 0;
-            tcnt = 0;
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if ((At_Cmds[i].class_f.IndexOf(class_f) < 0))
@@ -894,10 +881,9 @@ namespace A600_4G_01_debugger
             stateform.progress.Value = 0;
 
 
-            string[][] parasStr = null;
             // Box texts are read here on the UI thread, before the worker starts, because the
             // worker must not read the controls directly. Rows of skipped commands stay null.
-            parasStr = new string[At_Cmds.Length][];
+            string[][] parasStr = new string[At_Cmds.Length][];
             for (int i = 0; i < At_Cmds.Length; i++)
             {
                 if ((At_Cmds[i].class_f.IndexOf(class_f) < 0))
@@ -929,8 +915,7 @@ namespace A600_4G_01_debugger
             }
 
 
-            Thread th;
-            th = new Thread(delegate()
+            Thread th = new Thread(delegate()
             {
                 do
                 {
@@ -962,10 +947,7 @@ namespace A600_4G_01_debugger
                     }
                     update.UpdateText(stateform.stateText, "Setting " + At_Cmds[i].Name + " ...");
 
-                    bool s;
-
-
-                    s = para_Set(At_Cmds[i], parasStr[i], atpwd);
+                    bool s = para_Set(At_Cmds[i], parasStr[i], atpwd);
                     if (s == false)
                     {
                         update.UpdateText(stateform.stateText, "Set " + At_Cmds[i].Name + " failed！");
